@@ -64,6 +64,8 @@ namespace MonalyzerUI.Tests
                         for (int i = 0; i <= 20; i++)
                             Assert.True(xn["Combo" + i] != null, harita + ": " + adres + " lacks Combo" + i);
                         Assert.True(ComboSayisi(xn) > 0);
+                        // setWindow edits the combo boxes of these lists only.
+                        Assert.Contains(xn["Bolum"].InnerText, new[] { "lvBasicSettings", "lvDIOSettings", "lvScreenSettings" });
                     }
                 }
                 // ListeHazirla matches cells by Adres across the whole map, so an Adres stands once.
