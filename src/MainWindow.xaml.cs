@@ -12,6 +12,7 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
+using System.Windows.Data;
 using System.Windows.Media;
 using System.Windows.Threading;
 using System.Xml;
@@ -1126,10 +1127,12 @@ namespace MonalyzerUI
             {
                 return;
             }
-            // Polling is cancelled before the link is closed.
+            // Polling is cancelled before the link is closed. IsBusy clears only when the worker's
+            // completion runs on this thread, so the dispatcher is let run while waiting.
             while (worker.IsBusy)
             {
                 SorguDurdur();
+                uiDispatcher.Invoke(new Action(() => { }), DispatcherPriority.Background);
             }
             if (Data.tcpSettings.cnnTCP)
             {

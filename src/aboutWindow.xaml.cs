@@ -26,6 +26,13 @@ namespace MonalyzerUI
 		public aboutWindow()
 		{
 			this.InitializeComponent();
+            ci = Thread.CurrentThread.CurrentUICulture;
+            rm = new ResourceManager("MonalyzerUI.lang." + ci.TwoLetterISOLanguageName, asm);
+            this.lblAboutMonalyzer.Content = rm.GetString("About", ci);
+            this.lblAboutDevelop1.Content = "jane doe";
+            this.lblAboutDevelop2.Content = "john roe";
+            this.lblVersion.Content = this.lblVersion.Content + " " + Assembly.GetExecutingAssembly().GetName().Version.ToString();
+            this.lblVersion.Content += "(" + Assembly.GetExecutingAssembly().GetName().Version.Revision.ToString() + ")";
 		}
 
         private void Window_Loaded(object sender, RoutedEventArgs e)

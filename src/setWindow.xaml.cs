@@ -7,13 +7,13 @@ using System.Windows.Controls;
 using System.Xml;
 using System.Globalization;
 using System.Resources;
-using MonalyzerUI.Data;
+using static MonalyzerUI.Data;
 using System.Windows.Media;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Windows.Threading;
 using Microsoft.Win32;
-using OzelDurumlar;
+using static MonalyzerUI.OzelDurumlar;
 
 namespace MonalyzerUI
 {
