@@ -51,6 +51,8 @@ namespace MonalyzerUI
         NetworkStream akis;
         ushort islemNo;
 
+        static readonly ResourceManager rmEn = new ResourceManager("MonalyzerUI.lang.en", typeof(KleaRWD).Assembly);
+        static readonly ResourceManager rmTr = new ResourceManager("MonalyzerUI.lang.tr", typeof(KleaRWD).Assembly);
         static readonly Dictionary<byte, string> hataAnahtari = new Dictionary<byte, string>
         {
             { 1, "excIllegalFunction" }, { 2, "excIllegalDataAdr" }, { 3, "excIllegalDataVal" },
@@ -405,9 +407,7 @@ namespace MonalyzerUI
         static string Metin(string anahtar)
         {
             CultureInfo ci = Thread.CurrentThread.CurrentUICulture;
-            string dil = ci.TwoLetterISOLanguageName == "tr" ? "tr" : "en";
-            ResourceManager rm = new ResourceManager("MonalyzerUI.lang." + dil, typeof(KleaRWD).Assembly);
-            return rm.GetString(anahtar, ci);
+            return (ci.TwoLetterISOLanguageName == "tr" ? rmTr : rmEn).GetString(anahtar, ci);
         }
     }
 }
