@@ -257,8 +257,8 @@ namespace MonalyzerUI
                     }
                 }
             }
-            // Rows are sorted by Sira and grouped by Grup. The grupBaslik template shows the group
-            // name as a bold header.
+            // Rows are sorted by Sira and grouped by Grup. The grupBaslik template shows the first
+            // row's translated Grup as a bold header.
             lv.Items.SortDescriptions.Add(new SortDescription("Sira", ListSortDirection.Ascending));
             lv.Items.GroupDescriptions.Add(new PropertyGroupDescription("Grup"));
         }
@@ -542,17 +542,13 @@ namespace MonalyzerUI
                             h.Deger = String.Format(ci, "{0:#,0}", h.doubleDeger);
                         }
                     }
-                    // At or above the kWh firmware limit, counters are whole numbers and are
-                    // divided by 1000 when the CTVT flag is set. Older firmware shows three
-                    // decimal places.
+                    // At or above the kWh firmware limit, counters are whole numbers. Older
+                    // firmware shows three decimal places. FillDynamicData has already divided
+                    // the value by 1000 where the CTVT flag asks for it.
                     if (h.Tip == "counter")
                     {
                         if (OzelDurumlar.Sabitler.DEVICE_FIRMWARE >= OzelDurumlar.Sabitler.SAYAC_KWH_VERSIYON_SINIRI)
                         {
-                            if (OzelDurumlar.Sabitler.SAYAC_CTVT_VALUE_1)
-                            {
-                                h.doubleDeger = h.doubleDeger / 1000;
-                            }
                             h.Deger = String.Format(ci, "{0:#,0}", h.doubleDeger);
                         }
                         else
@@ -1192,7 +1188,8 @@ namespace MonalyzerUI
                 return;
             }
             // The wait limit is 12000 passes on serial and 6000 on TCP. Each pass sleeps at least
-            // 1 ms on the UI thread, so the wait lasts at least 12 s or 6 s.
+            // 1 ms on the UI thread, so the wait lasts at least 12 s or 6 s. Each pass lets the
+            // dispatcher run first, so the worker's own Invoke calls are not held up.
             int sayac = 0;
             int sayacMaks = 12000;
             if (Data.tcpSettings.cnnTCP)
@@ -1214,7 +1211,7 @@ namespace MonalyzerUI
             ww.Show();
             while (sorguBekle && sayac < sayacMaks)
             {
-                uiDispatcher.Invoke(new Action(() => { Thread.Sleep(1); sayac++; }));
+                uiDispatcher.Invoke(new Action(() => { Thread.Sleep(1); sayac++; }), DispatcherPriority.Background);
             }
             ww.Close();
             // The worker is paused while the dialog is open, and the counter settings lists, which

@@ -259,8 +259,8 @@ namespace MonalyzerUI
                 cihazModel = lb.SelectedItem.ToString().Substring(0, 6);
 
 
-           // With no selection the code is empty and the path becomes "/images/model/.jpg".
-           this.ImageDevice.Source = new BitmapImage(new Uri("/MonalyzerUI;component/images/model/" + cihazModel + ".jpg",UriKind.Relative));
+           // With no selection no picture is shown.
+           this.ImageDevice.Source = cihazModel.Length == 0 ? null : new BitmapImage(new Uri("/MonalyzerUI;component/images/model/" + cihazModel + ".jpg",UriKind.Relative));
             
            ChangeCheck();
 

@@ -420,6 +420,10 @@ namespace MonalyzerUI
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
             e.Cancel = true;
+            chkRole1.Checked -= chkRole1_Checked;
+            chkRole1.Unchecked -= chkRole1_Unchecked;
+            chkRole2.Checked -= chkRole2_Checked;
+            chkRole2.Unchecked -= chkRole2_Unchecked;
             this.Hide();
         }
     }

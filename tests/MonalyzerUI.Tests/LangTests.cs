@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection.Metadata;
+using System.Reflection.PortableExecutable;
 using System.Text.RegularExpressions;
 using System.Xml.Linq;
 using Xunit;
@@ -46,6 +48,19 @@ namespace MonalyzerUI.Tests
             Assert.Empty(kullanilan.Except(en));
             Assert.Empty(kullanilan.Except(tr));
             Assert.True(en.SetEquals(tr), "en and tr hold different keys");
+        }
+
+        [Fact]
+        public void TheBuiltProgramHoldsTheResourcesItsResourceManagersLoad()
+        {
+            // The program the solution built beside this test, in the same configuration.
+            string yapilandirma = new DirectoryInfo(AppContext.BaseDirectory).Parent.Name;
+            using (PEReader pe = new PEReader(File.OpenRead(Path.Combine(Src(), "bin", yapilandirma, "net48", "MonalyzerUI.exe"))))
+            {
+                MetadataReader md = pe.GetMetadataReader();
+                HashSet<string> adlar = new HashSet<string>(md.ManifestResources.Select(h => md.GetString(md.GetManifestResource(h).Name)));
+                Assert.Subset(adlar, new HashSet<string> { "MonalyzerUI.lang.en.resources", "MonalyzerUI.lang.tr.resources", "MonalyzerUI.Properties.Resources.resources" });
+            }
         }
     }
 }
