@@ -1237,6 +1237,8 @@ namespace MonalyzerUI
             else
             {
                 Metodlar.AlertGoster(rm.GetString("msgSettingsError", ci), Brushes.DarkRed, this);
+                // Cleared as after the dialog, so the worker keeps waiting sorguStep between reads.
+                Data.sorguSettings.sorguDurdur = false;
                 aktifTab = tcKlea.SelectedIndex; //Açılma zamanı bakılmaksızın süresine bakılan sorgu listesi güncellenebilir.
             }
         }
@@ -1419,6 +1421,8 @@ namespace MonalyzerUI
                 // request.
                 rwd.timeout = Data.tcpSettings.resTimeout;
                 rwd.connect(Data.tcpSettings.ipAdresi, Data.tcpSettings.port_tcp, true, Data.tcpSettings.cnnTimeout);
+                // Removed first, so reopening the link leaves a single subscription.
+                rwd.OnException -= modbusTCP_OnException;
                 rwd.OnException += modbusTCP_OnException;
 
                 Metodlar.BaglantiGorunum(true, false, this);

@@ -128,7 +128,8 @@ namespace MonalyzerUI {
         }
 
         private void Window_KeyDown(object sender, KeyEventArgs e) {
-            if (e.Key == Key.Escape) { this.Close(); }
+            // As btnExit_Click does, the saved link type is put back before closing.
+            if (e.Key == Key.Escape) { ResetData(); this.Close(); }
         }
 
         private void btnRefresh_Click(object sender, RoutedEventArgs e) {
@@ -163,6 +164,8 @@ namespace MonalyzerUI {
         private void btnOtomatik_Click(object sender, RoutedEventArgs e) {
             // The button stays disabled until workerWait_RunWorkerCompleted re-enables it.
             this.btnOtomatik.IsEnabled = false;
+            // Cleared first, so a search that finds nothing doesn't apply an earlier search's match.
+            tempBaudRate = 0; tempSlaveID = 0;
             w = new waitWindow(false);
             w.Owner = this;
             w.progWait.Maximum = 5208;
@@ -399,8 +402,8 @@ namespace MonalyzerUI {
                 this.btnCancel.IsEnabled = false;
             }
 
-            // The auto search needs a selected port to probe.
-            if (this.lstPorts.SelectedItems.Count > 0) {
+            // The auto search needs a selected port to probe, and only one search runs at a time.
+            if (this.lstPorts.SelectedItems.Count > 0 && !(workerWait != null && workerWait.IsBusy)) {
                 this.btnOtomatik.IsEnabled = true;
             } else {
                 this.btnOtomatik.IsEnabled = false;

@@ -178,12 +178,10 @@ namespace MonalyzerUI
                     {
                         val = Convert.ToDecimal(val2);
 
+                        // The file holds the value as ListeXMLYaz took it from the cell, already
+                        // in thousands where the CTVT flag asks for it.
                         if (Sabitler.DEVICE_FIRMWARE >= Sabitler.SAYAC_KWH_VERSIYON_SINIRI)
                         {
-                            if (Sabitler.SAYAC_CTVT_VALUE_1 == true)
-                            {
-                                val /= 1000;
-                            }
                             h.Deger = string.Format(ci, "{0:#,0}", val);
                         }
                         else
@@ -278,9 +276,9 @@ namespace MonalyzerUI
             XmlDocument xml = new XmlDocument();
             // With no resolver, external DTDs and entities referenced by the file are not fetched.
             xml.XmlResolver = null;
-            xml.Load(fileName);
             try
             {
+                xml.Load(fileName);
                 ListeXMLOku(xml, "/Settings/BasicSettings/Cell", lvBasicSettings);
                 ListeXMLOku(xml, "/Settings/DIOSettings/Cell", lvDIOSettings);
                 ListeXMLOku(xml, "/Settings/CounterSettings1/Cell", lvCounterSettings1);
@@ -992,15 +990,11 @@ namespace MonalyzerUI
                 }
                 else if (h.Tip == "counter")
                 {
+                    // doubleDeger already holds display units (FillDynamicData divides where the
+                    // CTVT flag asks for it), and the counter comparison in WriteRegisters relies
+                    // on that.
                     if (Sabitler.DEVICE_FIRMWARE >= Sabitler.SAYAC_KWH_VERSIYON_SINIRI)
                     {
-                        if (Sabitler.SAYAC_CTVT_VALUE_1 == true)
-                        {
-                            // The division is applied to doubleDeger itself, not only to the text.
-                            // After this, doubleDeger holds display units, and the counter
-                            // comparison in WriteRegisters relies on that.
-                            h.doubleDeger = h.doubleDeger / 1000;
-                        }
                         h.Deger = string.Format(ci, "{0:#,0}", h.doubleDeger);
                     }
                     else
@@ -1339,14 +1333,9 @@ namespace MonalyzerUI
                 }
                 else if (h.Tip == "counter")
                 {
+                    // As in FillCancelChanges, doubleDeger already holds display units.
                     if (Sabitler.DEVICE_FIRMWARE >= Sabitler.SAYAC_KWH_VERSIYON_SINIRI)
                     {
-                        if (Sabitler.SAYAC_CTVT_VALUE_1 == true)
-                        {
-                            // As in FillCancelChanges, the stored doubleDeger is divided in place,
-                            // not just the shown text.
-                            h.doubleDeger = h.doubleDeger / 1000;
-                        }
                         // Counters are shown here without group separators, unlike
                         // FillCancelChanges.
                         txt.Text = string.Format(ci, "{0:#0}", h.doubleDeger);

@@ -93,6 +93,8 @@ namespace MonalyzerUI
                 catch (Exception)
                 {
                     Metodlar.AlertGoster(mWin.rwd.modbusStatus, mWin.rwd.statusColor, this);
+                    // A failed read proves nothing, so the settings count as still protected.
+                    AyarKoruma = 1;
                 }
 
                 if (AyarKoruma == 0)
