@@ -325,19 +325,19 @@ namespace MonalyzerUI
             // the lists named in its case. An unknown model code relabels no cells.
             switch (Data.portSettings.deviceModel)
             {
-                case "606212":
-                case "606213":
-                case "606180":
-                case "606160":
-                case "606161":
-                case "606163":
-                case "606300":
-                case "606303":
-                case "606304":
-                case "606305":
-                case "606306":
-                case "606307":
-                case "606308":
+                case Data.modelNo.ECRAS200:
+                case Data.modelNo.ECRAS220:
+                case Data.modelNo.KLEA110P:
+                case Data.modelNo.KLEA220P:
+                case Data.modelNo.KLEA220P_161:
+                case Data.modelNo.KLEA220PB:
+                case Data.modelNo.POWYS3100:
+                case Data.modelNo.POWYS3101:
+                case Data.modelNo.POWYS3111:
+                case Data.modelNo.POWYS3121:
+                case Data.modelNo.POWYS3121_306:
+                case Data.modelNo.POWYS3122:
+                case Data.modelNo.POWYS3122_308:
                     //Main Window
                     this.DilDegistirHucre(lvAnlikDegerler1, ci);
                     this.DilDegistirHucre(lvAnlikDegerler2, ci);
@@ -370,8 +370,8 @@ namespace MonalyzerUI
                     this.DilDegistirHucre(setWin.lvAlarmSettings3, ci);
                     this.DilDegistirHucre(setWin.lvScreenSettings, ci);
                     break;
-                case "606351":
-                case "606352":
+                case Data.modelNo.POWYS1110:
+                case Data.modelNo.POWYS1120:
                     //Main Window
                     this.DilDegistirHucre(lvAnlikDegerler1, ci);
                     this.DilDegistirHucre(lvHarmonik1, ci);
@@ -662,8 +662,8 @@ namespace MonalyzerUI
             }
             switch (Data.portSettings.deviceModel)
             {
-                case "606212":
-                case "606300":
+                case Data.modelNo.ECRAS200:
+                case Data.modelNo.POWYS3100:
                     xml.LoadXml(Properties.Resources.kaynak_ECRAS200);
                     EkranHazirla();
                     Metodlar.TabGizle(false, false, false, setWin);
@@ -678,7 +678,7 @@ namespace MonalyzerUI
                     }
                     OzelDurumlar.Getir();
                     break;
-                case "606213":
+                case Data.modelNo.ECRAS220:
                     xml.LoadXml(Properties.Resources.kaynak_ECRAS220);
                     EkranHazirla();
                     Metodlar.TabGizle(false, true, false, setWin);
@@ -690,7 +690,7 @@ namespace MonalyzerUI
                     }
                     OzelDurumlar.Getir();
                     break;
-                case "606180":
+                case Data.modelNo.KLEA110P:
                     xml.LoadXml(Properties.Resources.kaynak_KLEA110P);
                     EkranHazirla();
                     Metodlar.TabGizle(true, true, false, setWin);
@@ -702,8 +702,8 @@ namespace MonalyzerUI
                     }
                     OzelDurumlar.Getir();
                     break;
-                case "606303":
-                case "606304":
+                case Data.modelNo.POWYS3101:
+                case Data.modelNo.POWYS3111:
                     xml.LoadXml(Properties.Resources.kaynak_POWYS3101);
                     EkranHazirla();
                     Metodlar.TabGizle(true, true, false, setWin);
@@ -715,8 +715,8 @@ namespace MonalyzerUI
                     }
                     OzelDurumlar.Getir();
                     break;
-                case "606160":
-                case "606161":
+                case Data.modelNo.KLEA220P:
+                case Data.modelNo.KLEA220P_161:
                     xml.LoadXml(Properties.Resources.kaynak_KLEA220P);
                     EkranHazirla();
                     Metodlar.TabGizle(true, true, true, setWin);
@@ -724,7 +724,7 @@ namespace MonalyzerUI
                     this.RelayControls.IsEnabled = true;
                     OzelDurumlar.Getir();
                     break;
-                case "606163":
+                case Data.modelNo.KLEA220PB:
                     xml.LoadXml(Properties.Resources.kaynak_KLEA220PB);
                     EkranHazirla();
                     Metodlar.TabGizle(false, false, true, setWin);
@@ -736,8 +736,8 @@ namespace MonalyzerUI
                     }
                     OzelDurumlar.Getir();
                     break;
-                case "606305":
-                case "606306":
+                case Data.modelNo.POWYS3121:
+                case Data.modelNo.POWYS3121_306:
                     xml.LoadXml(Properties.Resources.kaynak_KLEA220P);
                     EkranHazirla();
                     Metodlar.TabGizle(true, true, true, setWin);
@@ -745,8 +745,8 @@ namespace MonalyzerUI
                     this.RelayControls.IsEnabled = true;
                     OzelDurumlar.Getir();
                     break;
-                case "606307":
-                case "606308":
+                case Data.modelNo.POWYS3122:
+                case Data.modelNo.POWYS3122_308:
                     xml.LoadXml(Properties.Resources.kaynak_POWYS3122);
                     EkranHazirla();
                     Metodlar.TabGizle(true, true, true, setWin);
@@ -760,8 +760,8 @@ namespace MonalyzerUI
                     this.RelayControls.IsEnabled = false;
                     this.setWin.tabAlarmSettings.IsEnabled = false;
                     break;
-                case "606351":
-                case "606352":
+                case Data.modelNo.POWYS1110:
+                case Data.modelNo.POWYS1120:
                     xml.LoadXml(Properties.Resources.kaynak_POWYS1110);
                     EkranHazirla();
                     Metodlar.TabGizle(false, true, true, setWin);

@@ -51,28 +51,28 @@ namespace MonalyzerUI
             // keep the box as declared in XAML.
             switch (Data.portSettings.deviceModel)
             { 
-                case "606212":
-                case "606300":
-                case "606307":
-                case "606308":
+                case Data.modelNo.ECRAS200:
+                case Data.modelNo.POWYS3100:
+                case Data.modelNo.POWYS3122:
+                case Data.modelNo.POWYS3122_308:
                     (chk41013).IsEnabled = false;
                     break;
-                case "606213":
+                case Data.modelNo.ECRAS220:
                     (chk41013).IsEnabled = true;
                     break;
-                case "606180":
-                case "606303":
+                case Data.modelNo.KLEA110P:
+                case Data.modelNo.POWYS3101:
                     (chk41013).IsEnabled = true;
                     break;
-                case "606160":
-                case "606161":
+                case Data.modelNo.KLEA220P:
+                case Data.modelNo.KLEA220P_161:
                     (chk41013).IsEnabled = true;
                     break;
-                case "606163":
+                case Data.modelNo.KLEA220PB:
                     (chk41013).IsEnabled = false;
                     break;
-                case "606351":
-                case "606352":
+                case Data.modelNo.POWYS1110:
+                case Data.modelNo.POWYS1120:
                     (chk41013).IsEnabled = true;
                     break;
             }         

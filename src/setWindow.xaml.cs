@@ -1396,7 +1396,7 @@ namespace MonalyzerUI
                     return false;
                 }
             }
-            else if (h.UstLimitOzel != "" && h.Model != "606160")
+            else if (h.UstLimitOzel != "" && h.Model != modelNo.KLEA220P)
             {
                 if (Convert.ToDouble(cevrimDeger) < Convert.ToDouble(h.AltLimit.Replace(".", sysci.NumberFormat.NumberDecimalSeparator)))
                 {
@@ -1409,7 +1409,7 @@ namespace MonalyzerUI
                     return false;
                 }
             }
-            else if (h.UstLimitOzel != "" && h.Model == "606160")
+            else if (h.UstLimitOzel != "" && h.Model == modelNo.KLEA220P)
             {
                 if (Convert.ToDouble(cevrimDeger) < Convert.ToDouble(h.AltLimit.Replace(".", sysci.NumberFormat.NumberDecimalSeparator)))
                 {
