@@ -379,7 +379,7 @@ namespace MonalyzerUI {
                     if (this.numKoleID.Value != Data.portSettings.slaveID) { return true; }
                 }
             }
-            return false; ;
+            return false;
         }
 
         public void Slider_Degisti(Object sender, RoutedPropertyChangedEventArgs<double> e) {
@@ -531,8 +531,7 @@ namespace MonalyzerUI {
         /// Splits dotted text into parts. Callers index [0]..[3], so fewer than four parts throws.
         /// </summary>
         private String[] parcala(string ip) {
-            String[] slaplittedIP = ip.Split('.');
-            return slaplittedIP;
+            return ip.Split('.');
         }
 
         private void DuzenleIptalYap(bool durum) {

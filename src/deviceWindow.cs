@@ -214,8 +214,6 @@ namespace MonalyzerUI
 
         private bool ModelGetir(ushort startAdres)
         {        
-            byte slaveID = Convert.ToByte(Data.portSettings.slaveID);
-
             // Reads two registers at startAdres and takes the first as the model number; its
             // decimal text must match a list entry, e.g. 606212. Selecting it fires Liste_Degisti,
             // which updates the picture and enables Save, but nothing is stored until Save is

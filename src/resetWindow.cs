@@ -55,33 +55,31 @@ namespace MonalyzerUI
                 case Data.modelNo.POWYS3100:
                 case Data.modelNo.POWYS3122:
                 case Data.modelNo.POWYS3122_308:
-                    (chk41013).IsEnabled = false;
+                    chk41013.IsEnabled = false;
                     break;
                 case Data.modelNo.ECRAS220:
-                    (chk41013).IsEnabled = true;
+                    chk41013.IsEnabled = true;
                     break;
                 case Data.modelNo.KLEA110P:
                 case Data.modelNo.POWYS3101:
-                    (chk41013).IsEnabled = true;
+                    chk41013.IsEnabled = true;
                     break;
                 case Data.modelNo.KLEA220P:
                 case Data.modelNo.KLEA220P_161:
-                    (chk41013).IsEnabled = true;
+                    chk41013.IsEnabled = true;
                     break;
                 case Data.modelNo.KLEA220PB:
-                    (chk41013).IsEnabled = false;
+                    chk41013.IsEnabled = false;
                     break;
                 case Data.modelNo.POWYS1110:
                 case Data.modelNo.POWYS1120:
-                    (chk41013).IsEnabled = true;
+                    chk41013.IsEnabled = true;
                     break;
             }         
         }
 
         private void btnReset_Click(object sender, RoutedEventArgs e)
         {
-            byte slaveID = Convert.ToByte(Data.portSettings.slaveID);
-
             // Nothing is written unless the confirmation dialog reports Onaylandi.
             onayWin = new onayWindow();
 
@@ -208,7 +206,6 @@ namespace MonalyzerUI
 
         public bool AyarKorumaKapat(MainWindow mWin)
         {
-            byte slaveID = Convert.ToByte(Data.portSettings.slaveID);
             ushort ayarKorumaDeger = 0;
 
             try
@@ -218,10 +215,10 @@ namespace MonalyzerUI
                 if (!mWin.rwd.AyarKorumaOku(ref ayarKorumaDeger)) 
                     throw new Exception();
             }
-            catch (Exception excp) { };
+            catch (Exception) { }
 
 
-            if (ayarKorumaDeger == (ushort)1)
+            if (ayarKorumaDeger == 1)
             {
                 sifreWindow sifreWin = new sifreWindow();
                 sifreWin.Owner = this;
@@ -243,8 +240,6 @@ namespace MonalyzerUI
         /// </summary>
         private bool ResetValues()
         {
-            byte slaveID = Convert.ToByte(Data.portSettings.slaveID);
-
             // Returns false without writing anything when the protection password is refused.
             if (!AyarKorumaKapat(mWin))
                 return false;
@@ -309,8 +304,6 @@ namespace MonalyzerUI
         /// </summary>
         private bool RollBack()
         {
-            byte slaveID = Convert.ToByte(Data.portSettings.slaveID);
-            
             if (!AyarKorumaKapat(mWin))
                 return false;
 

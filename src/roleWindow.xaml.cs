@@ -60,7 +60,6 @@ namespace MonalyzerUI
 
         public Boolean AyarKorumaKapat(MainWindow mWin)
         {
-            byte SlaveId = Convert.ToByte(Data.portSettings.slaveID);
             UInt16 AyarKorumaGeri = 0;
 
             try
@@ -102,8 +101,6 @@ namespace MonalyzerUI
                 return;
             }
 
-            byte SlaveId = Convert.ToByte(Data.portSettings.slaveID);
-            
             onayWin = new onayWindow();
             onayWin.lblOnayMessage.Text = rm.GetString("msgRole1AcOnay", ci);
             try
@@ -123,7 +120,7 @@ namespace MonalyzerUI
                 {
                     w = new waitWindow();
                     w.lblwaitMessage.Text = rm.GetString("msgWait", ci);
-                    w.BorderBrush = System.Windows.Media.Brushes.DarkRed; ;
+                    w.BorderBrush = System.Windows.Media.Brushes.DarkRed;
                     w.Owner = this;
                     w.Show();
                 }
@@ -181,8 +178,6 @@ namespace MonalyzerUI
                 return;
             }
 
-            byte SlaveId = Convert.ToByte(Data.portSettings.slaveID);
-
             onayWin = new onayWindow();
             onayWin.lblOnayMessage.Text = rm.GetString("msgRole1KapatOnay", ci);
             try
@@ -201,7 +196,7 @@ namespace MonalyzerUI
                 {
                     w = new waitWindow();
                     w.lblwaitMessage.Text = rm.GetString("msgWait", ci);
-                    w.BorderBrush = System.Windows.Media.Brushes.DarkRed; ;
+                    w.BorderBrush = System.Windows.Media.Brushes.DarkRed;
                     w.Owner = this;
                     w.Show();
                 }
@@ -263,8 +258,6 @@ namespace MonalyzerUI
                 return;
             }
             
-            byte SlaveId = Convert.ToByte(Data.portSettings.slaveID);
-                    
             onayWin = new onayWindow();
             onayWin.lblOnayMessage.Text = rm.GetString("msgRole2AcOnay", ci);
             try
@@ -284,7 +277,7 @@ namespace MonalyzerUI
                 {
                     w = new waitWindow();
                     w.lblwaitMessage.Text = rm.GetString("msgWait", ci);
-                    w.BorderBrush = System.Windows.Media.Brushes.DarkRed; ;
+                    w.BorderBrush = System.Windows.Media.Brushes.DarkRed;
                     w.Owner = this;
                     w.Show();
                 }
@@ -344,8 +337,6 @@ namespace MonalyzerUI
                 return;
             }
 
-            byte SlaveId = Convert.ToByte(Data.portSettings.slaveID);
-            
             onayWin = new onayWindow();
             onayWin.lblOnayMessage.Text = rm.GetString("msgRole2KapatOnay", ci);
             try
@@ -364,7 +355,7 @@ namespace MonalyzerUI
                 {
                     w = new waitWindow();
                     w.lblwaitMessage.Text = rm.GetString("msgWait", ci);
-                    w.BorderBrush = System.Windows.Media.Brushes.DarkRed; ;
+                    w.BorderBrush = System.Windows.Media.Brushes.DarkRed;
                     w.Owner = this;
                     w.Show();
                 }

@@ -391,7 +391,7 @@ namespace MonalyzerUI
                 // The relay window state is cleared only after a successful save-and-reset.
                 if (!mWin.rwd.SaveSettingsAndReset()) { throw new Exception(); }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 Metodlar.AlertGoster(mWin.rwd.modbusStatus, mWin.rwd.statusColor, this);
                 return false;
@@ -418,7 +418,7 @@ namespace MonalyzerUI
             {
                 if (!mWin.rwd.AyarKorumaOku(ref deger)) { throw new Exception(); }
             }
-            catch (Exception ex)
+            catch (Exception)
             { }
 
             if (deger == 1)
@@ -440,7 +440,7 @@ namespace MonalyzerUI
             {
                 if (!mWin.rwd.SayacAktivasyon()) { throw new Exception(); }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 Metodlar.AlertGoster(mWin.rwd.modbusStatus, mWin.rwd.statusColor, this);
                 return false;
@@ -459,7 +459,6 @@ namespace MonalyzerUI
             bool degisiklikVar = false;
 
             float temp;
-            Single sngTemp;
             byte[] Bytes;
 
             foreach (Hucre h in lv.Items)
@@ -500,13 +499,12 @@ namespace MonalyzerUI
                         // row's value is never sent again.
                         if (temp != h.doubleDeger)
                         {
-                            sngTemp = temp;
                             Bytes = new byte[4];
 
                             // Copies the raw IEEE 754 bits of the float into one 32-bit register
                             // value instead of converting the number. For example, 1.5f becomes
                             // 0x3FC00000.
-                            Buffer.BlockCopy(new float[] { sngTemp }, 0, Bytes, 0, 4);
+                            Buffer.BlockCopy(new float[] { temp }, 0, Bytes, 0, 4);
                             value = BitConverter.ToUInt32(Bytes, 0);
                             degisiklikVar = true;
                         }
@@ -571,7 +569,7 @@ namespace MonalyzerUI
                             degisiklikVar = false;
                         }
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
                         Metodlar.AlertGoster(mWin.rwd.modbusStatus, mWin.rwd.statusColor, this);
                         return false;
@@ -1264,11 +1262,6 @@ namespace MonalyzerUI
                         double_cevir = Convert.ToDouble(deger);
                         txt.Text = string.Format(ci, "{0:#,0}", double_cevir);
                     }
-                    else if (h.Tip == "counter")
-                    {
-                        double double_cevir;
-                        double_cevir = Convert.ToDouble(deger);
-                    }
                     else if (h.Tip == "alarm")
                     {
                         double double_cevir;
@@ -1434,8 +1427,6 @@ namespace MonalyzerUI
                 return;
 
             Hucre h = (Hucre)lv.SelectedItem;
-
-            int deger = (int)h.ComboDeger;
 
             if (e.Key == Key.Return)
             {

@@ -17,7 +17,6 @@ namespace MonalyzerUI
         ResourceManager rm;
         public bool Onaylandi = false;
         UInt16 AyarKoruma = 0;
-        byte SlaveID = 0;
 
         public sifreWindow()
         {
@@ -48,7 +47,6 @@ namespace MonalyzerUI
         private void Window_KeyDown(object sender, KeyEventArgs e)
         {
             MainWindow mWin = (MainWindow)Owner.Owner;
-            SlaveID = Convert.ToByte(Data.portSettings.slaveID);
 
             if (e.Key >= Key.D0 && e.Key <= Key.D9 || e.Key >= Key.NumPad0 && e.Key <= Key.NumPad9)
             {
@@ -58,8 +56,8 @@ namespace MonalyzerUI
             else if (e.Key == Key.Return)
             {
             
-                UInt16 b;
-                Boolean sifreGoodType = UInt16.TryParse(txtSifre.Password, out b);
+                UInt16 ayarSifre;
+                Boolean sifreGoodType = UInt16.TryParse(txtSifre.Password, out ayarSifre);
 
                 if (!sifreGoodType)
                 {
@@ -69,8 +67,6 @@ namespace MonalyzerUI
                     return;
 
                 }
-
-                UInt16 ayarSifre = Convert.ToUInt16(txtSifre.Password);
 
                 try
                 {
