@@ -862,7 +862,7 @@ namespace MonalyzerUI
             List<string> floatRegLists = rwd.floatRegs.Keys.ToList();
             List<string> intRegLists = rwd.intRegs.Keys.ToList();
             List<string> RegLists = floatRegLists.Union(intRegLists).ToList();
-            var girilenDegerler = lv.Items.Cast<Hucre>().Where(h => RegLists.Select((a, i) => new { Adres = a }).Any(regs => regs.Adres == h.Adres.Substring(0, 5))).OrderBy(h => h.Adres);
+            var girilenDegerler = lv.Items.Cast<Hucre>().Where(h => RegLists.Contains(h.Adres.Substring(0, 5))).OrderBy(h => h.Adres);
             // Console output only. It enumerates the query once more, apart from the loop below.
             foreach (Hucre h in girilenDegerler)
             {
@@ -1819,7 +1819,6 @@ namespace MonalyzerUI
                     {
                         uiDispatcher.Invoke(new Action(() =>
                         {
-                            Brush durumDis = Brushes.DarkRed;
                             if (!rwd.sp.IsOpen)
                             {
                                 this.OpenCnn(true, null);
@@ -1827,7 +1826,7 @@ namespace MonalyzerUI
                             this.DeviceSettings.IsEnabled = false;
                             lblStatus.Text = rwd.modbusStatus;
                             lblStatus.Foreground = rwd.statusColor;
-                            if (rwd.statusColor == durumDis)
+                            if (rwd.statusColor == Brushes.DarkRed)
                             {
                                 statusMain.Background = Brushes.LightCoral;
                             }
