@@ -143,7 +143,6 @@ namespace MonalyzerUI
         {
             Rect workingArea = SystemParameters.WorkArea;
             double screenHeight = workingArea.Height;
-            double screenWidth = workingArea.Width;
             double titleHeight = SystemParameters.WindowCaptionHeight;
             // Places the window one caption height below the top of the work area.
             this.Top = workingArea.Top + titleHeight;
@@ -890,7 +889,6 @@ namespace MonalyzerUI
                         {
                             var birimM = "M" + birim;
                             var birimk = "k" + birim;
-                            var birimSave = birim;
                             if (birim != "" && birim != "%" && birim != "-")
                             {
                                 if (h.doubleDeger > 999999 || h.doubleDeger < -999999)
@@ -906,7 +904,7 @@ namespace MonalyzerUI
                                 else
                                 {
                                     deger = h.doubleDeger;
-                                    h.Birim = birimSave;
+                                    h.Birim = birim;
                                 }
                             }
                             if (h.rwHucre == "RW")
